@@ -5,6 +5,8 @@ using Il2CppHurricaneVR.Framework.Shared;
 using Il2CppHurricaneVR.Framework.Core.Grabbers;
 using Il2Cpp;
 
+[assembly: MelonInfo(typeof(FireballMod.Core), "FireballMod", "1.0.0", "FireballMod")]
+
 namespace FireballMod
 {
     public class Core : MelonMod
