@@ -15,7 +15,6 @@ string line;
 while ((line = Console.ReadLine()) != null)
 {
     int[] step = line.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(int.Parse).ToArray();
-    if (step.Length < 3) continue;
     inputs.LeftController.JoystickButtonState.Active = step[0] == 1;
     inputs.RightController.JoystickButtonState.Active = step[1] == 1;
     for (int i = 0; i < step[2]; i++) MelonHost.Frame(1f / 60f);
