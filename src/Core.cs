@@ -243,7 +243,7 @@ namespace FireballMod
             float ratio = Mathf.Clamp01(charge / MAX_CHARGE);
             float radius = Mathf.Lerp(1.5f, 3.5f, ratio);
             float force = Mathf.Lerp(400f, 1200f, ratio);
-            float damage = Mathf.Lerp(SHOOT_SPEED, 100f, ratio);
+            float damage = Mathf.Lerp(30f, 100f, ratio);
 
             Collider[] hits = Physics.OverlapSphere(position, radius);
             foreach (Collider col in hits)
